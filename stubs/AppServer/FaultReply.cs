@@ -13,7 +13,8 @@ namespace AppServer
     {
         public void ProvideFault(Exception error, MessageVersion version, ref Message fault)
         {
-            fault = Message.CreateMessage(version, MessageFault.CreateFault(new FaultCode("Sender"), error.Message), null);
+            var mensaje = MessageFault.CreateFault(new FaultCode("Sender"), error.Message);
+            fault = Message.CreateMessage(version, mensaje, null);
             fault.Headers.RelatesTo = OperationContext.Current.IncomingMessageHeaders.MessageId;
         }
 

@@ -17,7 +17,8 @@ namespace AppServer
             return new DataContractSerializer(part.Type, part.Name, part.Namespace, new[] {typeof(object[])});
         }
 
-        public void ApplyDispatchBehavior(OperationDescription operationDescription, DispatchOperation dispatchOperation)
+        public void ApplyDispatchBehavior(OperationDescription operationDescription,
+            DispatchOperation dispatchOperation)
         {
             operation = operationDescription;
             dispatchOperation.Formatter = this;

@@ -38,11 +38,13 @@ namespace KactusBridge.Tests
 
         private void Start()
         {
-            var exe = Path.Combine(AppContext.BaseDirectory, "../../../../../stubs/AppServer/bin/Debug/net48/AppServer.exe");
+            var exe = Path.Combine(AppContext.BaseDirectory,
+                "../../../../../stubs/AppServer/bin/Debug/net48/AppServer.exe");
             var info = new ProcessStartInfo("mono", Path.GetFullPath(exe) + " " + Port) {RedirectStandardOutput = true};
             server = Process.Start(info);
             var line = server.StandardOutput.ReadLine();
-            if (line == null || !line.StartsWith("Escuchando")) throw new InvalidOperationException("AppServer: " + line);
+            if (line == null || !line.StartsWith("Escuchando"))
+                throw new InvalidOperationException("AppServer: " + line);
         }
 
         public void Dispose()
