@@ -1,15 +1,18 @@
 using System.ServiceModel;
-using System.Xml;
 
 namespace KactusDiscovery
 {
     public class ServiceWrapper<T>
     {
+        // Largest message, and largest array or string in it, that the client reads.
+        private const int TamanoMaximo = 64 * 1024 * 1024;
+
         public ServiceWrapper(string valueA, string valueB)
         {
             var binding = new NetTcpBinding(SecurityMode.None);
-            binding.MaxReceivedMessageSize = int.MaxValue;
-            binding.ReaderQuotas = XmlDictionaryReaderQuotas.Max;
+            binding.MaxReceivedMessageSize = TamanoMaximo;
+            binding.ReaderQuotas.MaxArrayLength = TamanoMaximo;
+            binding.ReaderQuotas.MaxStringContentLength = TamanoMaximo;
             var factory = new ChannelFactory<T>(binding, new EndpointAddress("net.tcp://" + valueA + "/" + valueB));
             Channel = factory.CreateChannel();
         }

@@ -2,18 +2,21 @@
 using System;
 using System.ServiceModel;
 using System.Threading;
-using System.Xml;
 using KactusBridge.ServiceReference;
 
 namespace AppServer
 {
     public static class Program
     {
+        // Largest message, and largest array or string in it, that the server reads: as much as the client reads.
+        private const int TamanoMaximo = 64 * 1024 * 1024;
+
         public static void Main(string[] args)
         {
             var binding = new NetTcpBinding(SecurityMode.None);
-            binding.MaxReceivedMessageSize = int.MaxValue;
-            binding.ReaderQuotas = XmlDictionaryReaderQuotas.Max;
+            binding.MaxReceivedMessageSize = TamanoMaximo;
+            binding.ReaderQuotas.MaxArrayLength = TamanoMaximo;
+            binding.ReaderQuotas.MaxStringContentLength = TamanoMaximo;
             var host = new ServiceHost(typeof(AppServerService));
             var address = "net.tcp://localhost:" + args[0] + "/KNmIcsdcWCF";
             var endpoint = host.AddServiceEndpoint(typeof(IAppServerService), binding, address);
