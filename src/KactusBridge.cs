@@ -11,7 +11,7 @@ namespace KactusBridge
     [ComVisible(true)]
     public interface IAppServerProxy
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string servidor, string servicio);
 
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
 
@@ -60,8 +60,8 @@ namespace KactusBridge
         private object g_data_in;
         private object g_data_out;
         private string g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_servidor;
+        private string g_servicio;
 
         public AppServerProxy()
         {
@@ -69,16 +69,16 @@ namespace KactusBridge
 
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_servidor, g_servicio);
             var value = ProgramLogin(g_data_in, out g_data_out, out g_Txterror);
             if (value == 1) throw new COMException(g_Txterror);
         }
 
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string servidor, string servicio)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
-            var sw = new ServiceWrapper<IAppServerService>(valueA, valueB);
+            g_servidor = servidor;
+            g_servicio = servicio;
+            var sw = new ServiceWrapper<IAppServerService>(servidor, servicio);
             com = sw.Channel;
         }
 
