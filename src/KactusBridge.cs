@@ -85,10 +85,9 @@ namespace KactusBridge
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount,
             ref object OwnerData)
         {
-            object data;
             try
             {
-                data = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                var data = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 if (data == null) return DBNull.Value;
                 return data;
             }
@@ -99,16 +98,14 @@ namespace KactusBridge
             catch (CommunicationException)
             {
                 InicializaServer();
-                object data2;
-                data2 = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                var data2 = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 if (data2 == null) return DBNull.Value;
                 return data2;
             }
             catch (TimeoutException)
             {
                 InicializaServer();
-                object data3;
-                data3 = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                var data3 = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 if (data3 == null) return DBNull.Value;
                 return data3;
             }
@@ -124,7 +121,7 @@ namespace KactusBridge
             if (CommandText == null) CommandText = "";
             if (Params is DBNull) Params = "";
             object[] aParams;
-            if (Params is object[] && !(Params is DBNull))
+            if (Params is object[])
                 aParams = (object[]) Params;
             else
                 aParams = new[] {Params};
@@ -435,8 +432,7 @@ namespace KactusBridge
             try
             {
                 var datain = (object[]) pDataIN;
-                var rs = com.GenerarRMT(datain);
-                return rs;
+                return com.GenerarRMT(datain);
             }
             catch (FaultException ex)
             {
